@@ -189,7 +189,7 @@ namespace NaverImageSearch
                 wc.Encoding = Encoding.UTF8;
 
                 // 차후에 호출하게될 웹페이지 다운로드.
-                string rlt = wc.DownloadString("http://openapi.naver.com/search");
+                string rlt = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["SearchUrl"]);
 
                 // 다운한 내용을 가져온다.
                 XmlDocument doc = new XmlDocument();
