@@ -72,7 +72,7 @@ namespace NaverOpenApi
             int display = Convert.ToInt32(query["display"]);
             int start = Convert.ToInt32(query["start"]);
             string[] matches = files
-                .Where(name => name.EndsWith(".png") && name.Substring(0, name.Length - 4).Contains(word, StringComparison.OrdinalIgnoreCase))
+                .Where(name => name.EndsWith(".png") && Path.GetFileNameWithoutExtension(name).Contains(word, StringComparison.OrdinalIgnoreCase))
                 .OrderBy(name => name, StringComparer.Ordinal)
                 .ToArray();
             string server = request.Url.GetLeftPart(UriPartial.Authority);
@@ -96,7 +96,7 @@ namespace NaverOpenApi
                     string url = server + "/images/" + Uri.EscapeDataString(name);
 
                     xml.WriteStartElement("item");
-                    xml.WriteElementString("title", name.Substring(0, name.Length - 4));
+                    xml.WriteElementString("title", Path.GetFileNameWithoutExtension(name));
                     xml.WriteElementString("link", url);
                     xml.WriteElementString("thumbnail", url);
                     xml.WriteElementString("sizeheight", BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(20)).ToString());
