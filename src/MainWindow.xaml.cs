@@ -122,18 +122,20 @@ namespace NaverImageSearch
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
             string saveFolderPath = "";
-            System.Windows.Forms.FolderBrowserDialog folderBrowserDlg = new System.Windows.Forms.FolderBrowserDialog();
-
-            if (folderBrowserDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDlg = new System.Windows.Forms.FolderBrowserDialog())
             {
-                saveFolderPath = folderBrowserDlg.SelectedPath+"\\";
-            }
-            else
-            {
-                return;
+                if (folderBrowserDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    saveFolderPath = folderBrowserDlg.SelectedPath+"\\";
+                }
+                else
+                {
+                    return;
+                }
             }
 
             int pos = 0;
+            HashSet<string> names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             // Right-clicking a tile opens the tile's own menu, so this one comes from the panel's
             // empty area and saves only ticked tiles.
@@ -150,6 +152,11 @@ namespace NaverImageSearch
                             filename = filename.Remove(pos, 1);
 
                     } while (pos != -1);                    
+
+                    // Ticked tiles may share a title, so a repeated name gets a number, e.g. "a (2)".
+                    string name = filename;
+                    for (int i = 2; !names.Add(filename); i++)
+                        filename = name + " (" + i + ")";
 
                     WebClient wc = new WebClient();
                     wc.Proxy = null;
@@ -176,20 +183,22 @@ namespace NaverImageSearch
             // return : image검색 결과를 XmlDocument형으로 리턴.
             public XmlDocument Search(string query, int display, int start)
             {
-                WebClient wc = new WebClient();
+                string rlt;
+                using (WebClient wc = new WebClient())
+                {
+                    // 프록시 문제로 인한 사용하지 않는 다음 주석처럼 설정.
+                    wc.Proxy = null;
+                    wc.QueryString.Add("key", this.key);
+                    wc.QueryString.Add("target", "image");
+                    wc.QueryString.Add("query", query);
+                    wc.QueryString.Add("display", Convert.ToString(display));
+                    wc.QueryString.Add("start", Convert.ToString(start));
+                    // Response text is decoded as UTF-8.
+                    wc.Encoding = Encoding.UTF8;
 
-                // 프록시 문제로 인한 사용하지 않는 다음 주석처럼 설정.
-                wc.Proxy = null;
-                wc.QueryString.Add("key", this.key);
-                wc.QueryString.Add("target", "image");
-                wc.QueryString.Add("query", query);
-                wc.QueryString.Add("display", Convert.ToString(display));
-                wc.QueryString.Add("start", Convert.ToString(start));
-                // Response text is decoded as UTF-8.
-                wc.Encoding = Encoding.UTF8;
-
-                // 차후에 호출하게될 웹페이지 다운로드.
-                string rlt = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["SearchUrl"]);
+                    // 차후에 호출하게될 웹페이지 다운로드.
+                    rlt = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["SearchUrl"]);
+                }
 
                 // 다운한 내용을 가져온다.
                 XmlDocument doc = new XmlDocument();

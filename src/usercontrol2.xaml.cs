@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -42,8 +43,8 @@ namespace NaverImageSearch
         }
 
         /// <summary>
-        /// Loads the thumbnail synchronously, so each new tile blocks the calling thread until the
-        /// download ends or fails.
+        /// Loads the thumbnail on a worker thread and shows it once the download ends, so the
+        /// calling thread is not blocked.
         /// </summary>
         public UserControl2(string title, string link, string thumbnail, string sizeheight, string sizewidth, double size)
         {
@@ -57,7 +58,14 @@ namespace NaverImageSearch
             this.Width = size;
             this.Height = size;
 
-            this.myImage.ImageSource = (ImageSource)this.LoadImage(this.thumbnail);
+            // Frozen so the image made on the worker thread can be used by this tile's thread.
+            Task.Run(() =>
+            {
+                BitmapImage img = this.LoadImage(this.thumbnail);
+                if (img != null)
+                    img.Freeze();
+                return img;
+            }).ContinueWith(t => this.myImage.ImageSource = (ImageSource)t.Result, TaskScheduler.FromCurrentSynchronizationContext());
 
             this.ToolTip = title;
         }
@@ -71,10 +79,12 @@ namespace NaverImageSearch
                 if (string.IsNullOrEmpty(url))
                     return null;
 
-                WebClient wc = new WebClient();
-                wc.Proxy = null;
-                byte[] imgByte = wc.DownloadData(url);
-                wc.Dispose();
+                byte[] imgByte;
+                using (WebClient wc = new WebClient())
+                {
+                    wc.Proxy = null;
+                    imgByte = wc.DownloadData(url);
+                }
 
                 BitmapImage img = new BitmapImage();
                 img.BeginInit();
@@ -95,15 +105,16 @@ namespace NaverImageSearch
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
             string saveFolderPath = "";
-            System.Windows.Forms.FolderBrowserDialog folderBrowserDlg = new System.Windows.Forms.FolderBrowserDialog();
-
-            if (folderBrowserDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowserDlg = new System.Windows.Forms.FolderBrowserDialog())
             {
-                saveFolderPath = folderBrowserDlg.SelectedPath + "\\";
-            }
-            else
-            {
-                return;
+                if (folderBrowserDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    saveFolderPath = folderBrowserDlg.SelectedPath + "\\";
+                }
+                else
+                {
+                    return;
+                }
             }
 
             int pos = 0;
