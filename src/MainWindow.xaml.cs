@@ -50,10 +50,9 @@ namespace NaverImageSearch
             }
             try
             {
-                XmlDocument doc = new XmlDocument();
                 // Requests 100 results starting at 1; new tiles are appended after any from an
                 // earlier search.
-                doc = this.ImageSearch.Search(this.textbox_search.Text, 100, 1);
+                XmlDocument doc = this.ImageSearch.Search(this.textbox_search.Text, 100, 1);
 
                 XmlNodeList nodeList = doc.SelectNodes("/rss/channel/item");
 

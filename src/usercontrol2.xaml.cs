@@ -65,7 +65,7 @@ namespace NaverImageSearch
                 if (img != null)
                     img.Freeze();
                 return img;
-            }).ContinueWith(t => this.myImage.ImageSource = (ImageSource)t.Result, TaskScheduler.FromCurrentSynchronizationContext());
+            }).ContinueWith(t => this.myImage.ImageSource = t.Result, TaskScheduler.FromCurrentSynchronizationContext());
 
             this.ToolTip = title;
         }
