@@ -56,11 +56,11 @@ namespace NaverImageSearch
 
                 XmlNodeList nodeList = doc.SelectNodes("/rss/channel/item");
 
-                foreach (XmlNode nodes in nodeList)
+                foreach (XmlNode item in nodeList)
                 {
                     // Tiles start at the slider's current size. An item lacking any of these
                     // elements throws, the message box shows it, and tiles added so far stay.
-                    this.wrapPanel.Children.Add(new UserControl2(nodes["title"].InnerText, nodes["link"].InnerText, nodes["thumbnail"].InnerText, nodes["sizeheight"].InnerText, nodes["sizewidth"].InnerText, this.slider.Value));
+                    this.wrapPanel.Children.Add(new UserControl2(item["title"].InnerText, item["link"].InnerText, item["thumbnail"].InnerText, item["sizeheight"].InnerText, item["sizewidth"].InnerText, this.slider.Value));
                 }               
             }
             catch (Exception ex)
@@ -79,10 +79,10 @@ namespace NaverImageSearch
             try
             {                       
                 // Every child is a UserControl2, since only the search adds to the panel.
-                foreach (UserControl2 nodes in this.wrapPanel.Children)
+                foreach (UserControl2 tile in this.wrapPanel.Children)
                 {
-                    nodes.Width = slider.Value;
-                    nodes.Height = slider.Value;
+                    tile.Width = this.slider.Value;
+                    tile.Height = this.slider.Value;
                 }            
             }
             catch(Exception ex)
@@ -138,11 +138,11 @@ namespace NaverImageSearch
 
             // Right-clicking a tile opens the tile's own menu, so this one comes from the panel's
             // empty area and saves only ticked tiles.
-            foreach(UserControl2 nodes in this.wrapPanel.Children)
+            foreach(UserControl2 tile in this.wrapPanel.Children)
             {
-                if (nodes.checkbox.IsChecked == true)
+                if (tile.checkbox.IsChecked == true)
                 {
-                    string filename = nodes.title;
+                    string filename = tile.title;
 
                     do
                     {                        
@@ -159,7 +159,7 @@ namespace NaverImageSearch
 
                     WebClient wc = new WebClient();
                     wc.Proxy = null;
-                    wc.DownloadFileAsync(new Uri(nodes.link), saveFolderPath + filename+".jpg");
+                    wc.DownloadFileAsync(new Uri(tile.link), saveFolderPath + filename+".jpg");
                 }
             }                            
         }
